@@ -1,4 +1,3 @@
-using SmartSensor.Data;
 
 
 using Plugin.FirebasePushNotification;

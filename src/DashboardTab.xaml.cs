@@ -333,9 +333,9 @@ namespace SmartSensor
             lstDevices.IsRefreshing = false;
         }
 
-        private async void OnNotificationTapped(object sender, MyListItemEventArgs e)
+        private async void OnNotificationTapped(object sender, EventArgs e)
         {
-            var device = e.MyItem;
+            var device = ((TappedEventArgs)e).Parameter;
             if (device == null)
             {
                 return;
@@ -344,11 +344,11 @@ namespace SmartSensor
             await Navigation.PushAsync(new AlertsTab(device.ToString(), true));
         }
 
-        private async void OnMoreTapped(object sender, MyListItemEventArgs e)
+        private async void OnMoreTapped(object sender, EventArgs e)
         {
             try
             {
-                var device = e.MyItem;
+                var device = ((TappedEventArgs)e).Parameter;
                 if (device == null)
                 {
                     return;

@@ -71,7 +71,7 @@ namespace SmartSensor
 			}
         }
 
-		async void OnAboutUsTapped(object sender, MyListItemEventArgs e)
+		async void OnAboutUsTapped(object sender, EventArgs e)
 		{
 			try
 			{
@@ -82,7 +82,7 @@ namespace SmartSensor
 			}
 		}
 
-		void OnUserManualTapped(object sender, MyListItemEventArgs e)
+		void OnUserManualTapped(object sender, EventArgs e)
 		{
 			try
 			{
@@ -94,7 +94,7 @@ namespace SmartSensor
 			}
 		}
 
-		async void OnLogOutTapped(object sender, MyListItemEventArgs e)
+		async void OnLogOutTapped(object sender, EventArgs e)
 		{
 			try
 			{

@@ -7,7 +7,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Plugin.Connectivity;
 using SmartSensor.Models;
-using SmartSensor.Renderer;
 
 namespace SmartSensor
 {

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace SmartSensor.Models
+{
+    public class DosAndDontsModel
+    {
+        public List<string> Dos { get; set; }
+        public List<string> Donts { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace SmartSensor.Models
+{
+    public class ForgotPasswordModel
+    {
+        public string Email { get; set; }
+    }
+}

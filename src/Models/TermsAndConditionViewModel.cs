@@ -1,0 +1,7 @@
+namespace SmartSensor.Models
+{
+    public class TermsAndConditionViewModel
+    {
+        public string ValueText { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace SmartSensor.Models
+{
+    public class UserDeviceMappingModel
+    {
+        public string EqpId { get; set; }
+    }
+}
