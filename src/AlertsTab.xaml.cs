@@ -44,7 +44,7 @@ namespace SmartSensor
             {
                 // Only these two codes get the gas heading. Any other id is labelled as a fire
                 // sensor.
-                if (eqpId == "TSCG" || eqpId == "TSGC")
+                if (eqpId.Contains("TSCG") || eqpId.Contains("TSGC"))
                 {
                     lblDeviceInformation.Text = "Gas Sensor Alert Messages";
                 }

@@ -72,13 +72,20 @@ namespace SmartSensor.Phone
         }
 
         /// <summary>
-        /// Moves the timers' clock on, as if that much time had passed.
+        /// Moves the timers' clock on, as if that much time had passed, and returns when the
+        /// timers that fell due have run. Not for the main thread.
         /// </summary>
         public void SkipTime(TimeSpan time)
         {
-            lock (timers)
+            using (CountdownEvent ran = new CountdownEvent(1))
             {
-                skipped += time;
+                lock (timers)
+                {
+                    skipped += time;
+                    QueueDueTimers(ran);
+                }
+                ran.Signal();
+                ran.Wait();
             }
         }
 
@@ -102,18 +109,35 @@ namespace SmartSensor.Phone
         {
             lock (timers)
             {
-                DateTime now = DateTime.UtcNow + skipped;
-                foreach (var timer in timers.FindAll(t => t.Due <= now))
+                QueueDueTimers(null);
+            }
+        }
+
+        /// <summary>
+        /// Hands the timers that are due to the main thread; a timer whose callback returns true
+        /// starts again. Each that has run signals ran, when given.
+        /// </summary>
+        private void QueueDueTimers(CountdownEvent ran)
+        {
+            DateTime now = DateTime.UtcNow + skipped;
+            foreach (var timer in timers.FindAll(t => t.Due <= now))
+            {
+                timers.Remove(timer);
+                ran?.AddCount();
+                BeginInvokeOnMainThread(() =>
                 {
-                    timers.Remove(timer);
-                    BeginInvokeOnMainThread(() =>
+                    try
                     {
                         if (timer.Callback())
                         {
                             StartTimer(timer.Interval, timer.Callback);
                         }
-                    });
-                }
+                    }
+                    finally
+                    {
+                        ran?.Signal();
+                    }
+                });
             }
         }
 

@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using EspTouchMultiPlatformLIbrary;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
@@ -128,8 +129,20 @@ namespace SmartSensor.Phone
             }
         }
 
+        /// <summary>
+        /// The user leaves the app: it is sent to sleep, which saves its properties, and stops.
+        /// </summary>
         public void Dispose()
         {
+            using (ManualResetEventSlim slept = new ManualResetEventSlim())
+            {
+                Platform.BeginInvokeOnMainThread(() =>
+                {
+                    Application.Current?.SendSleep();
+                    slept.Set();
+                });
+                slept.Wait(TimeSpan.FromSeconds(5));
+            }
             MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
             MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
             Platform.Stop();

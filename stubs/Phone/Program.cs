@@ -33,7 +33,7 @@ new Thread(() =>
             lastScreen = null;
         });
     }
-    phone.Platform.Stop();
+    phone.Dispose();
 }) { IsBackground = true }.Start();
 Console.WriteLine(Screen.Help);
 phone.Start();

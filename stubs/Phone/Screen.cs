@@ -183,6 +183,10 @@ namespace SmartSensor.Phone
                     text.AppendLine(indent + html.Html);
                     break;
                 case ListView list:
+                    if (list.IsPullToRefreshEnabled)
+                    {
+                        text.AppendLine($"{indent}[{Add(() => list.BeginRefresh())}] pull to refresh");
+                    }
                     ITemplatedItemsList<Cell> rows = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
                     for (int i = 0; i < rows.Count; i++)
                     {
