@@ -198,9 +198,7 @@ namespace SmartSensor.Tests
         {
             using PhoneSession session = new PhoneSession().LoggedIn().Start();
             session.WaitFor("My Devices *");
-            session.ShowCamera("TSCG230-0001,K3Y");
-            session.Tap("ic_fab.png");
-            session.Tap("button SCAN");
+            session.Scan("TSCG230-0001,K3Y");
             session.Answer("OK", "Device successfully assigned to user.");
             session.WaitFor("My Devices *", "TSCG230-0001");
             Assert.Equal(User, session.Cloud.Devices.First(d => d.EqpId == "TSCG230-0001").Owner);
@@ -211,9 +209,7 @@ namespace SmartSensor.Tests
         {
             using PhoneSession session = new PhoneSession().LoggedIn().Start();
             session.WaitFor("My Devices *");
-            session.ShowCamera("TSCF242-0004,K3Y");
-            session.Tap("ic_fab.png");
-            session.Tap("button SCAN");
+            session.Scan("TSCF242-0004,K3Y");
             session.Answer("CONTINUE", "Press continue and follow the steps to add device to your mobile app.");
             session.WaitFor("Connect to AlbeTec Device", "●");
             Assert.Equal(PermissionStatus.Granted, await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Location));

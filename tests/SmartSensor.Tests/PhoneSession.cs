@@ -202,9 +202,9 @@ namespace SmartSensor.Tests
         }
 
         /// <summary>
-        /// Puts a QR code in front of the phone's camera.
+        /// Opens the scanner from the device list with a QR code in front of the camera.
         /// </summary>
-        public void ShowCamera(string code)
+        public void Scan(string code)
         {
             var matrix = new QRCodeWriter().encode(code, BarcodeFormat.QR_CODE, 120, 120);
             MemoryStream picture = new MemoryStream();
@@ -219,6 +219,8 @@ namespace SmartSensor.Tests
             string path = Path.Combine(home, "camera.pgm");
             File.WriteAllBytes(path, picture.ToArray());
             Environment.SetEnvironmentVariable("SMARTSENSOR_CAMERA", path);
+            Tap("ic_fab.png");
+            Tap("button SCAN");
         }
 
         public void Dispose()

@@ -104,9 +104,7 @@ namespace SmartSensor.Tests
             };
             foreach (var (code, message) in cases)
             {
-                session.ShowCamera(code);
-                session.Tap("ic_fab.png");
-                session.Tap("button SCAN");
+                session.Scan(code);
                 session.Answer("OK", message);
                 session.Do("back");
                 session.WaitFor("My Devices *");
@@ -170,9 +168,7 @@ namespace SmartSensor.Tests
         public void SetupChecksTheWifiAndGivesUpAfterEighteenPolls()
         {
             using PhoneSession session = new PhoneSession().LoggedIn().Start();
-            session.ShowCamera("TSCF242-0004,K3Y");
-            session.Tap("ic_fab.png");
-            session.Tap("button SCAN");
+            session.Scan("TSCF242-0004,K3Y");
             session.Answer("CONTINUE", "Press continue");
             Environment.SetEnvironmentVariable("SMARTSENSOR_WIFI_SSID", null);
             session.Tap("button CONTINUE");
