@@ -42,8 +42,8 @@ namespace SmartSensor
 
             if (IsEqpSpecific)
             {
-                // Only these two codes get the gas heading. Any other id is labelled as a fire
-                // sensor.
+                // Only ids holding these two codes get the gas heading. Any other id is labelled
+                // as a fire sensor.
                 if (eqpId.Contains("TSCG") || eqpId.Contains("TSGC"))
                 {
                     lblDeviceInformation.Text = "Gas Sensor Alert Messages";

@@ -53,14 +53,14 @@ namespace SmartSensor.Phone
                     try
                     {
                         action();
+                        if (queue.Count == 0)
+                        {
+                            Idle?.Invoke();
+                        }
                     }
                     catch (Exception ex)
                     {
                         Console.Error.WriteLine("Unhandled on the main thread: " + ex);
-                    }
-                    if (queue.Count == 0)
-                    {
-                        Idle?.Invoke();
                     }
                 }
             }

@@ -160,8 +160,8 @@ public class SensorCloud
     {
         lock (gate)
         {
-            return Alerts.Select(a => (Alert: a, Device: Devices.First(d => d.EqpId == a.DeviceNumber)))
-                .Where(x => x.Device.Owner == user && (eqpId == null || x.Device.EqpId == eqpId))
+            return Alerts.Select(a => (Alert: a, Device: Devices.FirstOrDefault(d => d.EqpId == a.DeviceNumber)))
+                .Where(x => x.Device?.Owner == user && (eqpId == null || x.Device.EqpId == eqpId))
                 .OrderByDescending(x => x.Alert.CurrentTimeStamp)
                 .Select(x => (object)new
                 {
