@@ -9,7 +9,6 @@ namespace SmartSensor
     {
         public IndexPage()
         {
-            Title = "AlbeTec";
             Children.Add(new DashboardTab());
             Children.Add(new AlertsTab());
             Children.Add(new SettingTab());

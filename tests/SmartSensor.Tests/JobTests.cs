@@ -62,7 +62,7 @@ namespace SmartSensor.Tests
             session.WaitFor($"(Enter password): {Password}", $"(Confirm password): {Password}");
             session.Tap("switch off");
             session.Tap("button Sign Up");
-            session.Answer("OK", "Welcome to TrueSafeConnect!");
+            session.Answer("OK", "You will receive a verification email to the registered email address.");
             session.Tap("button Sign Up");
             session.Answer("OK", $" Username {User} is already taken.");
             session.Tap("tap: Sign In");
@@ -75,7 +75,7 @@ namespace SmartSensor.Tests
             using PhoneSession session = new PhoneSession().Start();
             session.Tap("tap: Sign Up");
             session.Tap("Terms and Conditions");
-            session.WaitFor("== TrueSafe- Terms And Conditions ==", session.Cloud.Terms[0], session.Cloud.Terms[2]);
+            session.WaitFor("- Terms And Conditions ==", session.Cloud.Terms[0], session.Cloud.Terms[2]);
             session.Tap("button Back");
             session.WaitFor("== Sign Up ==");
         }
@@ -130,7 +130,7 @@ namespace SmartSensor.Tests
 
             session.Tap("TSFC122-0002", "ic_more_vert.png");
             session.Answer("Change Network Setting", "action sheet: Actions:");
-            session.WaitFor("Connect to AlbeTec Device");
+            session.WaitFor("Then blue LED should start blinking fast.");
             session.Do("back");
 
             session.Tap("TSFC122-0002", "ic_more_vert.png");
@@ -211,10 +211,10 @@ namespace SmartSensor.Tests
             session.WaitFor("My Devices *");
             session.Scan("TSCF242-0004,K3Y");
             session.Answer("CONTINUE", "Press continue and follow the steps to add device to your mobile app.");
-            session.WaitFor("Connect to AlbeTec Device", "●");
+            session.WaitFor("Then blue LED should start blinking fast.", "●");
             Assert.Equal(PermissionStatus.Granted, await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Location));
             session.Tap("button CONTINUE");
-            session.WaitFor("Configure TrueSafe Device", "HomeNet", "toolbar: Refresh");
+            session.WaitFor("SSID:", "HomeNet", "toolbar: Refresh");
             session.Type("Enter password", "not-the-wifi-pass");
             session.Tap("button SUBMIT");
             session.Answer("OK", "Error occurred in smart configuration. Please try again.");
