@@ -383,16 +383,15 @@ namespace SmartSensor
 
                         try
                         {
-                            // The topic unsubscribed here is the bare EqpId, not the "Android_"
-                            // topic the list refresh subscribes to. The list shown here is not
-                            // refetched after removal.
-                            CrossFirebasePushNotification.Current.Unsubscribe(device.ToString());
+                            // The topic is "Android_" plus the EqpId, as the list refresh subscribes it.
+                            CrossFirebasePushNotification.Current.Unsubscribe("Android_" + device.ToString());
                         }
                         catch
                         {
                         }
 
                         await DisplayAlert("Success", "Device removed successfully.", "OK");
+                        await GetSensorDataAsync();
                     }
                     else
                     {

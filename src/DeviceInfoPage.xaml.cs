@@ -203,7 +203,7 @@ namespace SmartSensor
                         {
                             // A failed push unsubscribe is ignored so the removal still reports
                             // success and returns to the index page.
-                            CrossFirebasePushNotification.Current.Unsubscribe(sensorModel.EqpId);
+                            CrossFirebasePushNotification.Current.Unsubscribe("Android_" + sensorModel.EqpId);
                         }
                         catch
                         {

@@ -112,11 +112,12 @@ namespace SmartSensor.Tests
             session.WaitFor("Fire (red)");
 
             session.Tap("] Alerts");
-            session.Tap("] My Devices");
-            session.WaitFor("My Devices *", "Fire (red)");
             session.Cloud.Devices.First(d => d.EqpId == "TSFC122-0002").Value = "System Healthy";
+            session.Tap("] My Devices");
+            session.WaitFor("My Devices *", "System Healthy (green)");
+            session.Cloud.Devices.First(d => d.EqpId == "TSFC122-0002").Value = "Fire";
             session.Platform.SkipTime(TimeSpan.FromMinutes(2));
-            session.WaitFor("5% (orange)", "System Healthy (green)");
+            session.WaitFor("5% (orange)", "Fire (red)");
         }
 
         [Fact]
@@ -138,6 +139,8 @@ namespace SmartSensor.Tests
             session.Answer("REMOVE", "Remove this device?");
             session.Answer("OK", "Device removed successfully.");
             Assert.Null(session.Cloud.Devices.First(d => d.EqpId == "TSFC122-0002").Owner);
+            session.WaitUntil(() => !session.Screen.Contains("TSFC122-0002"));
+            Assert.DoesNotContain("Android_TSFC122-0002", CrossFirebasePushNotification.Current.SubscribedTopics);
         }
 
         [Fact]
@@ -246,6 +249,7 @@ namespace SmartSensor.Tests
             using PhoneSession session = new PhoneSession().LoggedIn("TSCG230-0001").Start();
             Uri opened = null;
             session.Platform.UriOpened += uri => opened = uri;
+            session.WaitFor("TSCG230-0001");
             session.Tap("] Settings");
             session.WaitFor("General Settings", User, "switch off");
             session.Tap("switch off");
