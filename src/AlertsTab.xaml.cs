@@ -133,7 +133,7 @@ namespace SmartSensor
             }
             catch
             {
-                await DisplayAlert("Error", "Error occurred while fetching alerts data.", "CANCEL");
+                await Device.InvokeOnMainThreadAsync(() => DisplayAlert("Error", "Error occurred while fetching alerts data.", "CANCEL"));
             }
         }
 
@@ -145,8 +145,8 @@ namespace SmartSensor
             // Pull-to-refresh reuses the same loader as the first load.
             lstAlerts.RefreshCommand = new Command(async () => await GetAlertsDataAsync());
             await GetAlertsDataAsync();
-            // ChangeBadgeStatus runs on a pool thread, so its badge calls are sent to the main
-            // thread with BeginInvokeOnMainThread.
+            // ChangeBadgeStatus runs on a pool thread, so its badge calls and its alert are sent to
+            // the main thread.
             await Task.Run(async () => { await ChangeBadgeStatus(); });
         }
 
@@ -232,7 +232,7 @@ namespace SmartSensor
                                 AlarmValue = item.AlarmValue.Trim(),
                                 DeviceName = item.DeviceName,
                                 MappingDateTime = item.MappingDateTime,
-                                StringCurrentTimeStamp = $"{item.CurrentTimeStamp:dddd, dd MMMM yyyy, HH:mm tt}",
+                                StringCurrentTimeStamp = $"{item.CurrentTimeStamp:dddd, dd MMMM yyyy, hh:mm tt}",
                                 CurrentTimeStamp = item.CurrentTimeStamp,
                                 AlarmValueColor = "Orange"
                             };

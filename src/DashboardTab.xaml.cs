@@ -19,6 +19,8 @@ namespace SmartSensor
         private List<SensorModel> sensors;
         public static bool IsTopicSubscribe;
         public static bool first;
+        private bool timerRunning;
+        private bool shown;
 
         public ICommand AddCommand { private set; get; }
 
@@ -45,19 +47,25 @@ namespace SmartSensor
 
         /// <summary>
         /// Timer callback: returning false stops Device.StartTimer, so clearing
-        /// ServerDetail.StartTimer ends the periodic refresh. The fetch is not awaited, so
-        /// IsRefreshing is cleared here before the fetch completes, and the fetch clears it again
-        /// when done.
+        /// ServerDetail.StartTimer or leaving this page ends the periodic refresh. The fetch is not
+        /// awaited, so IsRefreshing is cleared here before the fetch completes, and the fetch
+        /// clears it again when done.
         /// </summary>
         private bool RefreshSensorDataCallBack()
         {
-            if (ServerDetail.StartTimer)
+            if (ServerDetail.StartTimer && shown)
             {
                 GetSensorDataAsync();
                 lstDevices.IsRefreshing = false;
             }
 
-            return ServerDetail.StartTimer;
+            timerRunning = ServerDetail.StartTimer && shown;
+            return timerRunning;
+        }
+
+        protected override void OnDisappearing()
+        {
+            shown = false;
         }
 
         private void OnSelection(object sender, SelectedItemChangedEventArgs e)
@@ -79,6 +87,7 @@ namespace SmartSensor
 
         protected async override void OnAppearing()
         {
+            shown = true;
             lstDevices.IsPullToRefreshEnabled = true;
             lstDevices.SelectedItem = null;
             // The refresh command is recreated on every appearance and replaces the previous one.
@@ -89,16 +98,18 @@ namespace SmartSensor
             // Clears any QR result left over from a previous scan, so a stale scan is not reused
             // when the page returns.
             ServerDetail.ScannedQRCodeResult = "";
-            // The first appearance is skipped because the constructor already starts a fetch.
-            // Later appearances refetch and start a new two-minute timer; each appearance adds
-            // another timer while StartTimer stays true.
+            // The first appearance skips the fetch because the constructor already starts one.
+            // Every appearance starts the two-minute timer unless this page's timer still runs.
             if (!first)
             {
                 await GetSensorDataAsync();
                 lstDevices.IsRefreshing = false;
-                ServerDetail.StartTimer = true;
+            }
+            ServerDetail.StartTimer = true;
+            if (!timerRunning)
+            {
+                timerRunning = true;
                 Device.StartTimer(TimeSpan.FromMilliseconds(120000), RefreshSensorDataCallBack);
-
             }
             first = false;
         }
@@ -198,7 +209,7 @@ namespace SmartSensor
                                 MappingDateTime = sensorModel.MappingDateTime,
                                 EqpId = sensorModel.EqpId,
                                 Value = sensorModel.Value,
-                                CurrentDatetime = String.Format("{0:HH:mm:ss tt}", localDate),
+                                CurrentDatetime = String.Format("{0:hh:mm:ss tt}", localDate),
                                 DeviceStatus = sensorModel.DeviceStatus,
                                 ValueColor = "Black",
                             };

@@ -40,7 +40,7 @@ namespace SmartSensor
 
                 ServerDetail.StartCallbackTimer = true;
                 // The first check happens 10 s after the tap, not at once.
-                Device.StartTimer(new TimeSpan(0, 0, 0, 0, 10000), Step3HandleTimerCallback);
+                Device.StartTimer(new TimeSpan(0, 0, 0, 0, 10000), Step3PollTimerCallback);
             }
             catch (Exception ex)
             {
@@ -53,10 +53,26 @@ namespace SmartSensor
         }
 
         /// <summary>
+        /// Starts the poll without waiting for it, so the main thread stays free while the server
+        /// answers; the timer starts again 10 s after a poll that asks for the next one.
+        /// </summary>
+        bool Step3PollTimerCallback()
+        {
+            Device.BeginInvokeOnMainThread(async () =>
+            {
+                if (await Step3HandleTimerCallback())
+                {
+                    Device.StartTimer(new TimeSpan(0, 0, 0, 0, 10000), Step3PollTimerCallback);
+                }
+            });
+            return false;
+        }
+
+        /// <summary>
         /// Runs every 10 s; returning true schedules the next poll and false stops the timer.
         /// seconds counts elapsed time, so 180 allows 18 polls before the timeout branch.
         /// </summary>
-        bool Step3HandleTimerCallback()
+        async Task<bool> Step3HandleTimerCallback()
         {
             if (ServerDetail.StartCallbackTimer && seconds < 180)
             {
@@ -65,10 +81,7 @@ namespace SmartSensor
                 {
                     return CheckDeviceForConfig();
                 });
-                // Blocks until the server answers. Task.Run keeps the awaits inside
-                // CheckDeviceForConfig off this thread while it waits.
-                checkForPayload.Wait();
-                var response = checkForPayload.Result;
+                var response = await checkForPayload;
 
                 if (response == "MapSuccess")
                 {

@@ -280,8 +280,9 @@ namespace SmartSensor
             }
             catch (Exception exe)
             {
-                // Exceptions during the save are swallowed without any alert; the finally block
-                // still stops the indicator.
+                // A failed save shows the error alert; the finally block still stops the indicator.
+                await DisplayAlert("Error", "Error occurred while updating device name. Please try again.", "OK");
+                ExceptionService.ToLogUnhandledException(exe, "");
                 return;
             }
             finally

@@ -1,6 +1,7 @@
 // Stand-in for the phone that hosts the app (the Android head): sets up Xamarin.Forms on the
 // headless platform, gives the page that becomes visible its platform and its Appearing, and
-// holds the alerts and action sheets the app shows until the user answers them.
+// holds the alerts and action sheets the app shows until the user answers them. As on the phone,
+// only the main thread may show one.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -169,6 +170,10 @@ namespace SmartSensor.Phone
 
         private void AddDialog(object dialog)
         {
+            if (Platform.IsInvokeRequired)
+            {
+                throw new InvalidOperationException("Only the main thread can show a dialog.");
+            }
             lock (dialogs)
             {
                 dialogs.Add(dialog);

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using Plugin.Badge;
 using Plugin.FirebasePushNotification;
@@ -108,10 +109,28 @@ namespace SmartSensor.Tests
             Assert.Equal(new[] { "Android_TSCG230-0001", "Android_TSFC122-0002" }, CrossFirebasePushNotification.Current.SubscribedTopics.OrderBy(t => t));
 
             session.Cloud.Devices.First(d => d.EqpId == "TSFC122-0002").Value = "Fire";
+            session.Platform.SkipTime(TimeSpan.FromMinutes(2));
+            session.WaitFor("Fire (red)");
+
+            for (int i = 0; i < 2; i++)
+            {
+                session.Tap("TSFC122-0002");
+                session.WaitFor("Fire Detector Information");
+                session.Do("back");
+                session.WaitFor("My Devices *");
+            }
+            session.WaitUntil(() => session.Requests.Count(p => p.EndsWith("GetLatestValue")) == 4);
+            session.Cloud.Devices.First(d => d.EqpId == "TSFC122-0002").Value = "System Healthy";
+            session.Platform.SkipTime(TimeSpan.FromMinutes(2));
+            session.WaitFor("System Healthy (green)");
+            Assert.Equal(5, session.Requests.Count(p => p.EndsWith("GetLatestValue")));
+
+            session.Cloud.Devices.First(d => d.EqpId == "TSFC122-0002").Value = "Fire";
             session.Tap("pull to refresh");
             session.WaitFor("Fire (red)");
 
             session.Tap("] Alerts");
+            session.WaitFor("All Alert Messages");
             session.Cloud.Devices.First(d => d.EqpId == "TSFC122-0002").Value = "System Healthy";
             session.Tap("] My Devices");
             session.WaitFor("My Devices *", "System Healthy (green)");
@@ -158,6 +177,14 @@ namespace SmartSensor.Tests
             session.Tap("button Save");
             session.Answer("OK", "Device name updated successfully.");
             Assert.Equal("Kitchen", session.Cloud.Devices.First(d => d.EqpId == "TSCG230-0001").DeviceName);
+
+            TcpListener silent = session.Unanswered();
+            session.Tap("Click here to Change Device Name");
+            session.Type("", "Hall");
+            session.Tap("button Save");
+            session.WaitUntil(silent.Pending);
+            session.Answered(silent);
+            session.Answer("OK", "Error occurred while updating device name. Please try again.");
 
             session.Tap("Click here to Remove Device");
             session.Answer("REMOVE", "Remove this device?");
@@ -225,7 +252,12 @@ namespace SmartSensor.Tests
             session.Tap("button SUBMIT");
             session.WaitFor("Verify Registration");
             session.Tap("button VERIFY");
-            session.Platform.SkipTime(TimeSpan.FromSeconds(10));
+            TcpListener silent = session.Unanswered();
+            _ = Task.Run(() => session.Platform.SkipTime(TimeSpan.FromSeconds(10)));
+            session.WaitUntil(silent.Pending);
+            session.WaitFor("Verify Registration");
+            session.Answered(silent);
+            session.SkipTimeUntil(TimeSpan.FromSeconds(10), () => session.Screen.Contains("Device successfully assigned to user."));
             session.Answer("OK", "Device successfully assigned to user.");
             session.WaitFor("My Devices *", "TSCF242-0004");
         }
@@ -238,9 +270,15 @@ namespace SmartSensor.Tests
             CrossBadge.Current.SetBadge(5);
             session.Start();
             session.Tap("] Alerts");
-            string screen = session.WaitFor("All Alert Messages", "Fire Detector", "Fire (red)", "Gas Detector", "10% (red)");
-            Assert.True(screen.IndexOf("18:40") < screen.IndexOf("09:45"), "Newest first");
+            string screen = session.WaitFor("All Alert Messages", "Fire Detector", "Fire (red)", "Gas Detector", "10% (red)", "06:40 PM");
+            Assert.True(screen.IndexOf("06:40 PM") < screen.IndexOf("09:45 AM"), "Newest first");
             session.WaitUntil(() => CrossBadge.Current.Number == 0 && session.Setting("Badges").Split("\"0\"").Length == 3);
+
+            CrossSettings.Current.AddOrUpdateValue("Badges", "{");
+            session.Tap("] Settings");
+            session.WaitFor("General Settings");
+            session.Tap("] Alerts");
+            session.Answer("CANCEL", "Error occurred while fetching alerts data.");
         }
 
         [Fact]

@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -36,6 +39,11 @@ namespace SmartSensor.Tests
         public PhoneSession()
         {
             server = ServerApp.Create(new[] { "--urls", "http://127.0.0.1:0" });
+            server.Use(async (context, next) =>
+            {
+                Requests.Enqueue(context.Request.Path);
+                await next();
+            });
             server.StartAsync().Wait();
             Cloud = server.Services.GetRequiredService<SensorCloud>();
             Environment.SetEnvironmentVariable("SMARTSENSOR_HOME", home);
@@ -51,6 +59,11 @@ namespace SmartSensor.Tests
         }
 
         public SensorCloud Cloud { get; }
+
+        /// <summary>
+        /// The path of each request the server has had, in order.
+        /// </summary>
+        public ConcurrentQueue<string> Requests { get; } = new ConcurrentQueue<string>();
 
         public Phone.HeadlessPlatform Platform => phone.Platform;
 
@@ -134,6 +147,23 @@ namespace SmartSensor.Tests
             }
         }
 
+        /// <summary>
+        /// Moves the timers' clock on a step at a time until the condition holds, looking before
+        /// each step.
+        /// </summary>
+        public void SkipTimeUntil(TimeSpan step, Func<bool> condition)
+        {
+            WaitUntil(() =>
+            {
+                if (condition())
+                {
+                    return true;
+                }
+                Platform.SkipTime(step);
+                return false;
+            });
+        }
+
         public void Do(string command)
         {
             Assert.Null(Invoke(() => phone.Screen.Execute(command)));
@@ -194,6 +224,27 @@ namespace SmartSensor.Tests
         {
             WaitFor(texts.Append("answer:").ToArray());
             Do("answer " + button);
+        }
+
+        /// <summary>
+        /// Points the app at a loopback port that takes connections and never answers.
+        /// </summary>
+        public TcpListener Unanswered()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            ServerDetail.BaseUrl = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
+            return listener;
+        }
+
+        /// <summary>
+        /// Stops the listener, which fails the requests still waiting on it, and points the app
+        /// back at the server.
+        /// </summary>
+        public void Answered(TcpListener listener)
+        {
+            listener.Stop();
+            ServerDetail.BaseUrl = server.Urls.First() + "/";
         }
 
         public string Setting(string key)

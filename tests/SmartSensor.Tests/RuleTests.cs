@@ -182,12 +182,12 @@ namespace SmartSensor.Tests
 
             session.Tap("button VERIFY");
             session.WaitFor("button VERIFY (disabled)");
-            for (int poll = 0; poll < 18; poll++)
+            for (int poll = 1; poll <= 18; poll++)
             {
-                session.Platform.SkipTime(TimeSpan.FromSeconds(10));
+                session.SkipTimeUntil(TimeSpan.FromSeconds(10), () => session.Requests.Count(p => p.EndsWith("AddDeviceToUser")) == poll);
             }
             Assert.DoesNotContain("-- alert", session.Screen);
-            session.Platform.SkipTime(TimeSpan.FromSeconds(10));
+            session.SkipTimeUntil(TimeSpan.FromSeconds(10), () => session.Screen.Contains("Device registration unsuccessful. Please try again."));
             session.Answer("OK", "Device registration unsuccessful. Please try again.");
             session.WaitFor("Verify Registration", "button VERIFY\n");
         }
