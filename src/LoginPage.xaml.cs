@@ -1,21 +1,32 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
+using Plugin.Connectivity;
+using Plugin.FirebasePushNotification;
+using Plugin.Settings;
+using Plugin.Settings.Abstractions;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace SmartSensor
 {
-[global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-public partial class LoginPage : global::Xamarin.Forms.ContentPage {
+[XamlCompilation(XamlCompilationOptions.Compile)]
+public partial class LoginPage : ContentPage {
     
-    private static Plugin.Settings.Abstractions.ISettings Settings => Plugin.Settings.CrossSettings.Current;
+    private static ISettings Settings => CrossSettings.Current;
     
     public LoginPage() {
         this.InitializeComponent();
     }
     
-    void btnForgotPassword_Clicked(object sender, System.EventArgs e) {
+    void btnForgotPassword_Clicked(object sender, EventArgs e) {
         App.Current.MainPage = new ForgotPasswordPage();
     }
     
-    void btnShowPassword_Clicked(object sender, System.EventArgs e) {
+    void btnShowPassword_Clicked(object sender, EventArgs e) {
         if (this.txtPassword.IsPassword)
         {
             this.txtPassword.IsPassword = false;
@@ -26,10 +37,10 @@ public partial class LoginPage : global::Xamarin.Forms.ContentPage {
         }
     }
     
-    async void btnSignIn_Clicked(object sender, System.EventArgs e) {
+    async void btnSignIn_Clicked(object sender, EventArgs e) {
         try
         {
-            if (!Plugin.Connectivity.CrossConnectivity.Current.IsConnected)
+            if (!CrossConnectivity.Current.IsConnected)
             {
                 await this.DisplayAlert("Info", "No active internet connection found, Please try again.", "CANCEL");
                 return;
@@ -46,20 +57,20 @@ public partial class LoginPage : global::Xamarin.Forms.ContentPage {
             }
             this.actInd.IsVisible = true;
             this.actInd.IsRunning = true;
-            using (System.Net.Http.HttpClient client = new System.Net.Http.HttpClient())
+            using (HttpClient client = new HttpClient())
             {
                 client.DefaultRequestHeaders.Accept.Clear();
 
                 //Basic Authentication
-                client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(txtPassword.Text + ":" + txtUsername.Text)));
-                client.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
-                System.Collections.Generic.Dictionary<string, string> values = new System.Collections.Generic.Dictionary<string, string> {{ "Content", "value" }};
-                System.Net.Http.FormUrlEncodedContent content = new System.Net.Http.FormUrlEncodedContent(values);
-                System.Net.Http.HttpResponseMessage response = await client.PostAsync(ServerDetail.RestUrl, content);
+                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(txtPassword.Text + ":" + txtUsername.Text)));
+                client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                Dictionary<string, string> values = new Dictionary<string, string> {{ "Content", "value" }};
+                FormUrlEncodedContent content = new FormUrlEncodedContent(values);
+                HttpResponseMessage response = await client.PostAsync(ServerDetail.RestUrl, content);
 
                 if (response.IsSuccessStatusCode == false)
                 {
-                    if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
+                    if (response.StatusCode == HttpStatusCode.Unauthorized)
                     {
                         await this.DisplayAlert("Error", "Username or password is incorrect!", "OK");
                     }
@@ -93,25 +104,25 @@ public partial class LoginPage : global::Xamarin.Forms.ContentPage {
               
                 try
                 {
-                    Plugin.FirebasePushNotification.CrossFirebasePushNotification.Current.UnsubscribeAll();
+                    CrossFirebasePushNotification.Current.UnsubscribeAll();
                 }
                 catch { }
 
-                App.Current.MainPage = new NavigationPage(new SmartSensor.IndexPage());
+                App.Current.MainPage = new NavigationPage(new IndexPage());
             }
             this.actInd.IsVisible = false;
             this.actInd.IsRunning = false;
         }
-        catch (global::System.Exception ex)
+        catch (Exception ex)
         {
             this.actInd.IsVisible = false;
             this.actInd.IsRunning = false;
             await this.DisplayAlert("Error", "Error occurred while login.", "OK");
-            SmartSensor.ExceptionService.ToLogUnhandledException(ex, "");
+            ExceptionService.ToLogUnhandledException(ex, "");
         }
     }
     
-    void btnSignUp_Clicked(object sender, System.EventArgs e) {
+    void btnSignUp_Clicked(object sender, EventArgs e) {
         App.Current.MainPage = new SignUpPage();
     }
 }
