@@ -29,10 +29,10 @@ namespace SmartSensor
             btnContinue.Clicked += BtnContinue_Clicked;
 
             //// Add home button
-            ToolbarItems.Add(new ToolbarItem("Home", "ic_home.png",(Action)(() => {
+            ToolbarItems.Add(new ToolbarItem("Home", "ic_home.png",() => {
                 // Replaces the whole navigation stack, so Back cannot return to this setup flow.
                 Application.Current.MainPage = new NavigationPage(new IndexPage());
-            })));
+            }));
 
         }
 
@@ -48,8 +48,6 @@ namespace SmartSensor
         {
             try
             {
-                CommonService clsCommonService = new CommonService();
-
                 string ssid = DependencyService.Get<IWifi>().getSsid();
 
                 // IsConnected is true on any network type, including mobile data. The empty-SSID
@@ -85,16 +83,13 @@ namespace SmartSensor
                 switch (permissionName)
                 {
                     case "Storage":
-                        var storageStatus1 = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Storage);
-                        storageStatus = storageStatus1;
+                        storageStatus = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Storage);
                         break;
                     case "Camera":
-                        var storageStatus2 = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Camera);
-                        storageStatus = storageStatus2;
+                        storageStatus = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Camera);
                         break;
                     case "Location":
-                        var storageStatus3 = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Location);
-                        storageStatus = storageStatus3;
+                        storageStatus = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Location);
                         break;
 
                 }
@@ -106,20 +101,16 @@ namespace SmartSensor
                     switch (permissionName)
                     {
                         case "Storage":
-                            var storageStatus1 = await CheckPermissions(Permission.Storage);
-                            storageStatus = storageStatus1;
+                            storageStatus = await CheckPermissions(Permission.Storage);
                             break;
                         case "Camera":
-                            var storageStatus2 = await CheckPermissions(Permission.Camera);
-                            storageStatus = storageStatus2;
+                            storageStatus = await CheckPermissions(Permission.Camera);
                             break;
                         case "Phone":
-                            var storageStatus3 = await CheckPermissions(Permission.Phone);
-                            storageStatus = storageStatus3;
+                            storageStatus = await CheckPermissions(Permission.Phone);
                             break;
                         case "Location":
-                            var storageStatus4 = await CheckPermissions(Permission.Location);
-                            storageStatus = storageStatus4;
+                            storageStatus = await CheckPermissions(Permission.Location);
                             break;
 
                     }

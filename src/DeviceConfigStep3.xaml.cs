@@ -36,8 +36,6 @@ namespace SmartSensor
                 actInd.IsRunning = true;
                 btnVerify.IsEnabled = false;
 
-                CommonService commonServc = new CommonService();
-
                 ServerDetail.StartCallbackTimer = true;
                 // The first check happens 10 s after the tap, not at once.
                 Device.StartTimer(new TimeSpan(0, 0, 0, 0, 10000), Step3PollTimerCallback);
@@ -77,11 +75,10 @@ namespace SmartSensor
             if (ServerDetail.StartCallbackTimer && seconds < 180)
             {
                 seconds = seconds + 10;
-                var checkForPayload = Task.Run(() =>
+                var response = await Task.Run(() =>
                 {
                     return CheckDeviceForConfig();
                 });
-                var response = await checkForPayload;
 
                 if (response == "MapSuccess")
                 {

@@ -88,8 +88,7 @@ namespace SmartSensor
                 }
 
                 SensorService service = new SensorService();
-                var devDATask = service.GetDosAndDontsList(gasOrFireType);
-                string result = await devDATask;
+                string result = await service.GetDosAndDontsList(gasOrFireType);
 
                 // An empty or null reply leaves the lists as they were and only hides the
                 // indicator.

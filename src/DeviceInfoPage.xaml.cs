@@ -92,7 +92,7 @@ namespace SmartSensor
                     return;
                 }
 
-                string result = await OpenCancellableTextInputAlertDialog();
+                await OpenCancellableTextInputAlertDialog();
             }
             catch (Exception exe)
             {

@@ -75,8 +75,7 @@ private async void btnVerify_Clicked(object sender, EventArgs e)
                         actInd.IsVisible = false;
                         actInd.IsRunning = false;
 
-                        ApiException exception = CommonService.CreateApiException(response);
-                        throw exception;
+                        throw CommonService.CreateApiException(response);
                     }
 
                     // The alert is awaited first, so the spinner keeps running until the user

@@ -56,8 +56,7 @@ namespace SmartSensor
                     // "GeneralError".
                     if (response.StatusCode == System.Net.HttpStatusCode.OK)
                     {
-                        string id = await response.Content.ReadAsStringAsync();
-                        returnValue = id;
+                        returnValue = await response.Content.ReadAsStringAsync();
                     }
                     else if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
                     {
@@ -117,8 +116,7 @@ namespace SmartSensor
                     {
                         // On success the server's body is passed through unchanged. It may be any
                         // text, so callers should not assume it is a fixed word.
-                        string success = await response.Content.ReadAsStringAsync();
-                        returnValue = success;
+                        returnValue = await response.Content.ReadAsStringAsync();
                     }
                     else
                     {
@@ -167,8 +165,7 @@ namespace SmartSensor
                     var response = await client.PostAsync(ServerDetail.Path_RemoveDeviceFromUser, new StringContent(strData, Encoding.UTF8, "application/json"));
                     if (response.StatusCode == System.Net.HttpStatusCode.OK)
                     {
-                        string success = await response.Content.ReadAsStringAsync();
-                        returnValue = success;
+                        returnValue = await response.Content.ReadAsStringAsync();
                     }
                     else
                     {
@@ -220,8 +217,7 @@ namespace SmartSensor
                     var response = await client.PostAsync(ServerDetail.Path_UpdateDeviceNameForUser, new StringContent(strData, Encoding.UTF8, "application/json"));
                     if (response.StatusCode == System.Net.HttpStatusCode.OK)
                     {
-                        string success = await response.Content.ReadAsStringAsync();
-                        returnValue = success;
+                        returnValue = await response.Content.ReadAsStringAsync();
                     }
                     else
                     {
@@ -270,8 +266,7 @@ namespace SmartSensor
                     var response = await client.PostAsync(ServerDetail.Path_CheckDeviceForConfig, new StringContent(strData, Encoding.UTF8, "application/json"));
                     if (response.StatusCode == System.Net.HttpStatusCode.OK)
                     {
-                        string success = await response.Content.ReadAsStringAsync();
-                        returnValue = success;
+                        returnValue = await response.Content.ReadAsStringAsync();
                     }
                     else
                     {
@@ -321,8 +316,7 @@ namespace SmartSensor
                     var response = await client.PostAsync(ServerDetail.Path_UpdateDeviceInputsNameForUser, new StringContent(strData, Encoding.UTF8, "application/json"));
                     if (response.StatusCode == System.Net.HttpStatusCode.OK)
                     {
-                        string success = await response.Content.ReadAsStringAsync();
-                        returnValue = success;
+                        returnValue = await response.Content.ReadAsStringAsync();
                     }
                     else
                     {
@@ -371,8 +365,7 @@ namespace SmartSensor
 
                     if (response.StatusCode == System.Net.HttpStatusCode.OK)
                     {
-                        string id = await response.Content.ReadAsStringAsync();
-                        returnValue = id;
+                        returnValue = await response.Content.ReadAsStringAsync();
                     }
                     else if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
                     {

@@ -86,8 +86,7 @@ namespace SmartSensor
                     StringContent contentPost = new StringContent(json, Encoding.UTF8, "application/json");
 
                     // HTTP POST
-                    var productUri = new Uri(string.Format(ServerDetail.SignUpUrl, string.Empty));
-                    var uri = productUri;
+                    var uri = new Uri(string.Format(ServerDetail.SignUpUrl, string.Empty));
                     var response = await client.PostAsync(uri, contentPost);
                     if (!response.IsSuccessStatusCode)
                     {
@@ -95,8 +94,7 @@ namespace SmartSensor
                         // hides it only after its alert is dismissed.
                         actInd.IsVisible = false;
                         actInd.IsRunning = false;
-                        var ex = CommonService.CreateApiException(response);
-                        throw ex;
+                        throw CommonService.CreateApiException(response);
                     }
                     else
                     {
