@@ -78,10 +78,10 @@ namespace SmartSensor
                         // stay in place for later counts while the total becomes zero.
                         foreach (var item in data.list)
                         {
-                            KeyValuePairModel obj1 = new KeyValuePairModel();
-                            obj1.Key = item.Key;
-                            obj1.Value = "0";
-                            badgeKeyValues.list.Add(obj1);
+                            KeyValuePairModel badge = new KeyValuePairModel();
+                            badge.Key = item.Key;
+                            badge.Value = "0";
+                            badgeKeyValues.list.Add(badge);
                         }
                         Settings.AddOrUpdateValue("Badges", JsonConvert.SerializeObject(badgeKeyValues));
                     }
@@ -115,10 +115,10 @@ namespace SmartSensor
 
                             foreach (var item in skipItems)
                             {
-                                KeyValuePairModel obj1 = new KeyValuePairModel();
-                                obj1.Key = item.Key;
-                                obj1.Value = item.Value;
-                                badgeKeyValues.list.Add(obj1);
+                                KeyValuePairModel badge = new KeyValuePairModel();
+                                badge.Key = item.Key;
+                                badge.Value = item.Value;
+                                badgeKeyValues.list.Add(badge);
                             }
 
                             Settings.AddOrUpdateValue("Badges", JsonConvert.SerializeObject(badgeKeyValues));

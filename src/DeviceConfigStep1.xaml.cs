@@ -78,39 +78,39 @@ namespace SmartSensor
         {
             if (Device.RuntimePlatform != "iOS")
             {
-                var storageStatus = PermissionStatus.Unknown;
+                var permissionStatus = PermissionStatus.Unknown;
 
                 switch (permissionName)
                 {
                     case "Storage":
-                        storageStatus = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Storage);
+                        permissionStatus = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Storage);
                         break;
                     case "Camera":
-                        storageStatus = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Camera);
+                        permissionStatus = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Camera);
                         break;
                     case "Location":
-                        storageStatus = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Location);
+                        permissionStatus = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Location);
                         break;
 
                 }
 
                 // An unlisted name leaves the status at Unknown. "Phone" has no check case, so it
                 // always goes straight to CheckPermissions.
-                if (storageStatus != PermissionStatus.Granted)
+                if (permissionStatus != PermissionStatus.Granted)
                 {
                     switch (permissionName)
                     {
                         case "Storage":
-                            storageStatus = await CheckPermissions(Permission.Storage);
+                            permissionStatus = await CheckPermissions(Permission.Storage);
                             break;
                         case "Camera":
-                            storageStatus = await CheckPermissions(Permission.Camera);
+                            permissionStatus = await CheckPermissions(Permission.Camera);
                             break;
                         case "Phone":
-                            storageStatus = await CheckPermissions(Permission.Phone);
+                            permissionStatus = await CheckPermissions(Permission.Phone);
                             break;
                         case "Location":
-                            storageStatus = await CheckPermissions(Permission.Location);
+                            permissionStatus = await CheckPermissions(Permission.Location);
                             break;
 
                     }

@@ -62,20 +62,20 @@ namespace SmartSensor
                     deviceId = qrCodeArr[0];
                     SensorService service = new SensorService();
 
-                    var responseSessionKey = await service.CheckDeviceForConfig(deviceId);
+                    var checkDeviceForConfigResult = await service.CheckDeviceForConfig(deviceId);
 
-                    if (!string.IsNullOrEmpty(responseSessionKey))
+                    if (!string.IsNullOrEmpty(checkDeviceForConfigResult))
                     {
                         // The server reply is matched by substring in this order, so a reply
                         // holding several markers takes the first branch that matches; "Failure"
                         // wins over every other marker.
-                        if (responseSessionKey.Contains("Failure"))
+                        if (checkDeviceForConfigResult.Contains("Failure"))
                         {
                             await DisplayAlert("Error", "Error occurred while checking device configuration. Please try again.", "OK");
                             ServerDetail.ScannedQRCodeResult = "";
                             Application.Current.MainPage = new NavigationPage(new IndexPage());
                         }
-                        else if (responseSessionKey.Contains("MapSuccess"))
+                        else if (checkDeviceForConfigResult.Contains("MapSuccess"))
                         {
                             try
                             {
@@ -92,7 +92,7 @@ namespace SmartSensor
                             await DisplayAlert("Success", "Device successfully assigned to user.", "OK");
                             Application.Current.MainPage = new NavigationPage(new IndexPage());
                         }
-                        else if (responseSessionKey.Contains("AlreadyMapped"))
+                        else if (checkDeviceForConfigResult.Contains("AlreadyMapped"))
                         {
                             try
                             {
@@ -105,14 +105,14 @@ namespace SmartSensor
                             await DisplayAlert("Success", "Device already assigned to user.", "OK");
                             Application.Current.MainPage = new NavigationPage(new IndexPage());
                         }
-                        else if (responseSessionKey.Contains("MapError"))
+                        else if (checkDeviceForConfigResult.Contains("MapError"))
                         {
                             ServerDetail.ScannedQRCodeResult = "";
 
                             await DisplayAlert("Error", "Error occurred while adding device to user. Please try again.", "OK");
                             Application.Current.MainPage = new NavigationPage(new IndexPage());
                         }
-                        else if (responseSessionKey.Contains("NotRegistered"))
+                        else if (checkDeviceForConfigResult.Contains("NotRegistered"))
                         {
                             await DisplayAlert("Info", "Press continue and follow the steps to add device to your mobile app.", "CONTINUE");
 

@@ -13,7 +13,7 @@ namespace SmartSensor
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DeviceInfoPage : ContentPage
     {
-        Page1 _loginPopup;
+        Page1 _deviceNamePopup;
         SensorModel sensorModel = new SensorModel();
 
         public DeviceInfoPage(SensorModel model)
@@ -129,7 +129,7 @@ namespace SmartSensor
         async System.Threading.Tasks.Task<string> OpenCancellableTextInputAlertDialog()
         {
             // Initialize a new Popup and pass the appropriate parameters
-            _loginPopup = new Page1(
+            _deviceNamePopup = new Page1(
              "Enter device name:",
              sensorModel.EqpTypeName,
              "Save",
@@ -138,10 +138,10 @@ namespace SmartSensor
 
             // Handlers are attached after the popup is shown; the method returns an empty string
             // straight away, and saving happens later from the Save handler.
-            await PopupNavigation.Instance.PushAsync(_loginPopup, true);
+            await PopupNavigation.Instance.PushAsync(_deviceNamePopup, true);
 
             // Subscribe to the Save Button event on the Popup
-            _loginPopup.SaveButtonEventHandler += (sender, obj) =>
+            _deviceNamePopup.SaveButtonEventHandler += (sender, obj) =>
              {
                  string inputData = ((Page1)sender).TextInputResult;
                  // An empty entry keeps the popup open with its validation label shown; only a
@@ -162,7 +162,7 @@ namespace SmartSensor
              };
 
             // Subscribe to the Cancel Button event on the Popup
-            _loginPopup.CancelButtonEventHandler += (sender, obj) =>
+            _deviceNamePopup.CancelButtonEventHandler += (sender, obj) =>
             {
                 ((Page1)sender).CloseAllPopup();
             };

@@ -207,12 +207,12 @@ namespace SmartSensor
                     client.DefaultRequestHeaders.Accept.Clear();
                     client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                     client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(password + ":" + userid)));
-                    DeviceNameChangeModel userDeviceMappingModel = new DeviceNameChangeModel();
+                    DeviceNameChangeModel deviceNameChangeModel = new DeviceNameChangeModel();
                     // Both values are trimmed before sending. "  Kitchen " is sent as "Kitchen",
                     // so names that differ only in outer spaces reach the server as the same name.
-                    userDeviceMappingModel.EqpId = deviceId.Trim();
-                    userDeviceMappingModel.DeviceName = deviceName.Trim();
-                    string strData = JsonConvert.SerializeObject(userDeviceMappingModel);
+                    deviceNameChangeModel.EqpId = deviceId.Trim();
+                    deviceNameChangeModel.DeviceName = deviceName.Trim();
+                    string strData = JsonConvert.SerializeObject(deviceNameChangeModel);
 
                     var response = await client.PostAsync(ServerDetail.Path_UpdateDeviceNameForUser, new StringContent(strData, Encoding.UTF8, "application/json"));
                     if (response.StatusCode == System.Net.HttpStatusCode.OK)
