@@ -34,7 +34,7 @@ namespace SmartSensor
                 BindSSID();
             }, ToolbarItemOrder.Primary, 0));
 
-            // Shows step 1 of 3.
+            // Shows step 2 of 3.
             layoutStep2.Children.Add(new PageIndicator(currentIndex, totalPages));
             btnSubmit.Clicked += BtnSubmit_Clicked;
 

@@ -117,7 +117,7 @@ namespace SmartSensor
                             await DisplayAlert("Info", "Press continue and follow the steps to add device to your mobile app.", "CONTINUE");
 
                             // ScannedQRCodeResult still holds the full "id,suffix" text here, so
-                            // splitting it again yields the same two parts checked at line 56; the
+                            // splitting it again yields the same two parts checked above; the
                             // else branch is reached only if that static was changed while the
                             // alert was awaited.
                             var scannedQRArr = ServerDetail.ScannedQRCodeResult.Split(',');
@@ -126,7 +126,7 @@ namespace SmartSensor
                             {
                                 // Only the device id is kept before the setup steps start, so a
                                 // later return to this page would see a value with no comma and
-                                // fail the two-part check at line 56.
+                                // fail the two-part check above.
                                 ServerDetail.ScannedQRCodeResult = scannedQRArr[0];
                                 Application.Current.MainPage = new NavigationPage(new DeviceConfigStep1(ServerDetail.ScannedQRCodeResult));
                             }

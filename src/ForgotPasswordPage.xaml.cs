@@ -19,11 +19,11 @@ namespace SmartSensor {
             this.InitializeComponent();
         }
 
-/// <summary>
-/// An async void handler has no caller to receive its exceptions, so every failure must be caught
-/// inside it.
-/// </summary>
-private async void btnVerify_Clicked(object sender, EventArgs e)
+        /// <summary>
+        /// An async void handler has no caller to receive its exceptions, so every failure must be caught
+        /// inside it.
+        /// </summary>
+        private async void btnVerify_Clicked(object sender, EventArgs e)
         {
             try
             {
