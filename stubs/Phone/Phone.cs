@@ -149,7 +149,11 @@ namespace SmartSensor.Phone
             Platform.Stop();
         }
 
-        private void ShowVisiblePage()
+        /// <summary>
+        /// Sends Disappearing to the page shown before and Appearing to the visible page, when it
+        /// has changed.
+        /// </summary>
+        public void ShowVisiblePage()
         {
             Page page = VisiblePage;
             if (page == shownPage)

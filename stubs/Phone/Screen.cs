@@ -24,10 +24,12 @@ namespace SmartSensor.Phone
         }
 
         /// <summary>
-        /// The screen as text; the numbers in it are the ones the next command refers to.
+        /// The screen as text; the numbers in it are the ones the next command refers to. The page
+        /// shown has appeared, so a command acts on a page that is in use.
         /// </summary>
         public string Render()
         {
+            phone.ShowVisiblePage();
             elements.Clear();
             StringBuilder text = new StringBuilder();
             Page page = phone.VisiblePage;
